@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using System.Security.Cryptography.X509Certificates;
+using System.Net;
+using System.Security.Cryptography;
+using System.Net.Http.Headers;
+using System.Net.Security;
+
+namespace PelveRa.HTTP
+{
+    public class rcsHTTP 
+    {
+        protected static readonly RemoteCertificateValidationCallback _acceptAllCertificates = (sender, cert, chain, sslPolicyErrors) => true;
+
+        protected bool _certValidationSetup = false;
+        protected HttpClient _client;
+        public string LastResponse { get; set; }
+        public int LastStatusCode { get; set; }
+        public string LastResponseHeaders { get; set; }
+        public int TimeoutSeconds { get; set; } = 120;
+
+        public bool IgnoreCertWarnings {get;set;}
+        public CertificateHelper Certificate { get; set; } = new CertificateHelper();
+        
+        public string ContentType { get; set; }
+
+        protected Dictionary<string, string> _headers = new Dictionary<string, string>();
+       
+        protected Dictionary<string, string> _formVariables = new Dictionary<string, string>();
+
+        public bool HasCompleted { get; set; } = false;
+
+        public void Setup()
+        {
+            if(IgnoreCertWarnings)
+            {
+                if(!_certValidationSetup)
+                {
+                    ServicePointManager.ServerCertificateValidationCallback += _acceptAllCertificates;
+                    _certValidationSetup = true;
+                    return;
+                }
+            }
+            else
+            {
+                if (_certValidationSetup)
+                {
+                    ServicePointManager.ServerCertificateValidationCallback -= _acceptAllCertificates;
+                    _certValidationSetup = false;
+                }
+            }
+        }
+
+        public void ResetHeader()
+        {
+            _headers = new Dictionary<string, string>();
+        }
+
+        public void AddHeader(string name, string value)
+        {
+            if(_headers.ContainsKey(name))
+            {
+                _headers[name] = value;
+                return;
+            }
+
+            _headers.Add(name, value);
+        }
+
+        public void ResetFormVariables()
+        {
+            _formVariables = new Dictionary<string, string>();
+        }
+
+        public void AddFormVariable(string name, string value)
+        {
+            if (_formVariables.ContainsKey(name))
+            {
+                _formVariables[name] = value;
+                return;
+            }
+
+            _formVariables.Add(name, value);
+        }
+
+        public async Task Get(string url)
+        {
+            try
+            {
+                var client = GetClient();
+
+                using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, new Uri(url)))
+                {
+                    AttachHeader(request);                    
+
+                    HttpResponseMessage result = await client.SendAsync(request).ConfigureAwait(false);
+                    await ParseResult(result).ConfigureAwait(false);
+                }
+
+            }
+            catch (Exception ex)
+            {
+                LastStatusCode = -1;
+                LastResponse = $"Unexpected exception: {ex.Message}";
+            }
+
+            finally
+            { HasCompleted = true; }
+        }
+
+        public async Task Post(string url, string message)
+        {
+            try
+            {
+                var client = GetClient();
+                using(HttpContent content = GetContent(message))
+                {
+                    HttpResponseMessage result = await client.PostAsync(new Uri(url), content).ConfigureAwait(false);                    
+                    await ParseResult(result).ConfigureAwait(false);   
+                }                
+            }
+            catch (Exception ex)
+            {
+                LastStatusCode = -1;
+                LastResponse = $"Unexpected exception: {ex.Message}";
+            }
+
+            finally
+            { HasCompleted = true; }
+        }
+
+        protected HttpContent GetContent(string message)
+        {
+            HttpContent content = null;
+            if (_formVariables.Count > 0)
+            {
+                content = new FormUrlEncodedContent(_formVariables);
+            }
+            else if (string.IsNullOrWhiteSpace(ContentType))
+            {
+                content = new StringContent(message);
+            }
+            else
+            {
+                content = new StringContent(message, Encoding.UTF8, ContentType);
+            }
+
+            AttachHeader(content);
+            return content;
+        }
+       
+
+        protected void AttachHeader(HttpClient client)
+        {
+            if (client == null) { return; }
+            foreach(var header in _headers)
+            {
+                client.DefaultRequestHeaders.TryAddWithoutValidation(header.Key, header.Value);
+            }
+        }
+
+        protected void AttachHeader(HttpContent content)
+        {
+            if (content == null) { return; }
+            foreach (var header in _headers)
+            {
+                content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+        }
+
+        protected void AttachHeader(HttpRequestMessage content)
+        {
+            if (content == null ) { return; }
+            foreach (var header in _headers)
+            {
+                content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+        }
+
+        protected HttpClient GetClient()
+        {
+            ClearResponse();
+            if (_client == null)
+            {                
+                _client = new HttpClient();
+            }
+
+            _client.Timeout = new TimeSpan(0 , 0, TimeoutSeconds);
+            return _client;
+        }
+
+        protected async Task ParseResult(HttpResponseMessage result)
+        {
+            if (result == null) { return; }
+            
+            LastStatusCode = (int)result.StatusCode;
+            var content = await result.Content.ReadAsStringAsync().ConfigureAwait(false);
+            LastResponse = content;
+            LastResponseHeaders = GetHeaderAsString(result.Content);
+        }
+
+        protected static string GetHeaderAsString(HttpContent content)
+        {
+            var sb = new StringBuilder();
+
+            if (content != null)
+            {
+                foreach (KeyValuePair<string, IEnumerable<string>> header in content.Headers)
+                {
+                    var headerVals = new StringBuilder();
+
+                    foreach (string headerValue in header.Value)
+                    {
+                        headerVals.Append(headerValue + ";");
+                    }
+
+                    sb.Append(header.Key + "=" + headerVals + Environment.NewLine);
+                }
+            }
+
+            return sb.ToString();
+        }
+
+        public void ClearResponse()
+        {
+            HasCompleted = false;
+            LastResponse = "";
+            LastStatusCode = 0;
+            LastResponseHeaders = "";
+        }
+        
+
+    }
+}

@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+
+namespace ZALNOZA.SOLVEREL
+{
+    public class CancelledResult
+    {
+        [JsonProperty("CancelledOrder")]
+        public Order CancelledOrder { get; set; }
+
+        [JsonProperty("ConfirmationID")]
+        public string ConfirmationID { get; set; }
+
+    }
+}
