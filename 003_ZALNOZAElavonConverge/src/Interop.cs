@@ -173,7 +173,7 @@ namespace ZALNOZA.ElavonConverge
 			{
 				paymentGatewayId = _paymentGatewayID,
 				originalTransId = transactionID,
-				baseTransactionAmount = new Money(CWSWrapper.CurrencyCode.USD, (long)amount),
+				baseTransactionAmount = new Money(CWSWrapper.CurrencyCode.USD, (long)(amount * 100)),
 				tenderType = TenderType.CARD,
 				transactionType = TransactionType.VOID,
 			};

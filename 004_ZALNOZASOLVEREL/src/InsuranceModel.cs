@@ -10,7 +10,7 @@ namespace ZALNOZA.SOLVEREL
         public InsuranceCustomer Customer { get; set; }
 
         [JsonProperty("Product")]
-        public InsuranceProductModel Product { get; set; }
+        public ProductModel Product { get; set; }
 
     }
 

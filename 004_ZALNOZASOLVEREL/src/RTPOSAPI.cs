@@ -537,7 +537,7 @@ namespace ZALNOZA.SOLVEREL
         /// <returns></returns>
         public bool ILDUpdateCustomerAccount(string brand, string accountNumber, string firstName, string lastName)
         {
-            CustomerAccount model = new CustomerAccount()
+            CustomerModel model = new CustomerModel()
             {
                 AccountNumber = accountNumber,
                 Brand = brand,

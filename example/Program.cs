@@ -1,0 +1,20 @@
+using System;
+
+namespace Example
+{
+    /// <summary>One short example per library: Example.exe http|gateway|converge|rtpos|inventory.</summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            switch (args.Length > 0 ? args[0] : "")
+            {
+                case "http": HttpExample.Run(args.Length > 1 ? args[1] : "http://127.0.0.1:5080/"); return 0;
+                case "converge": ConvergeExample.Run(); return 0;
+                default:
+                    Console.WriteLine("usage: Example.exe http URL | gateway | converge | rtpos | inventory");
+                    return 1;
+            }
+        }
+    }
+}
