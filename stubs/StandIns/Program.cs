@@ -1,0 +1,16 @@
+using System;
+using System.Threading;
+
+namespace StandIns
+{
+    /// <summary>Starts every server stand-in on 127.0.0.1 and serves until the process is ended.</summary>
+    public static class Program
+    {
+        public static void Main()
+        {
+            GatewayStandIn.Start();
+            Console.WriteLine($"POS gateway stand-in: {GatewayStandIn.Address}");
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}
