@@ -8,6 +8,8 @@ namespace StandIns
     {
         public static void Main()
         {
+            RestApiStandIn.Start();
+            Console.WriteLine($"REST API stand-in: {RestApiStandIn.BaseUrl} (key {RestApiStandIn.ApiKey}, token {RestApiStandIn.ApiToken})");
             GatewayStandIn.Start();
             Console.WriteLine($"POS gateway stand-in: {GatewayStandIn.Address}");
             Thread.Sleep(Timeout.Infinite);
