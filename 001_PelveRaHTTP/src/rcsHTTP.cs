@@ -185,7 +185,13 @@ namespace PelveRa.HTTP
             ClearResponse();
             if (_client == null)
             {                
-                _client = new HttpClient();
+                // Hands Setup's ServicePointManager callback to the handler too: Mono's HttpClient
+                // does not consult ServicePointManager when it validates a server certificate.
+                _client = new HttpClient(new HttpClientHandler
+                {
+                    ServerCertificateCustomValidationCallback = (request, cert, chain, errors) =>
+                        ServicePointManager.ServerCertificateValidationCallback?.Invoke(request, cert, chain, errors) ?? errors == SslPolicyErrors.None
+                });
             }
 
             _client.Timeout = new TimeSpan(0 , 0, TimeoutSeconds);

@@ -12,6 +12,8 @@ namespace StandIns
             Console.WriteLine($"REST API stand-in: {RestApiStandIn.BaseUrl} (key {RestApiStandIn.ApiKey}, token {RestApiStandIn.ApiToken})");
             GatewayStandIn.Start();
             Console.WriteLine($"POS gateway stand-in: {GatewayStandIn.Address}");
+            PortalStandIn.Start();
+            Console.WriteLine($"Portal stand-in: https://127.0.0.1:443 (user {PortalStandIn.User}, password {PortalStandIn.Password})");
             Thread.Sleep(Timeout.Infinite);
         }
     }
