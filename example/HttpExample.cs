@@ -20,9 +20,16 @@ namespace Example
             Print("POST", http);
 
             http.Certificate.SubjectContains = "=branch.";
-            http.Certificate.BuildCertListString();
-            Console.WriteLine("Certificates (serial|subject|effective|expiration):");
-            Console.WriteLine(http.Certificate.CertListString);
+            try
+            {
+                http.Certificate.BuildCertListString();
+                Console.WriteLine("Certificates (serial|subject|effective|expiration):");
+                Console.WriteLine(http.Certificate.CertListString);
+            }
+            catch (System.Security.Cryptography.CryptographicException e)
+            {
+                Console.WriteLine($"Certificates: {e.Message} (stubs/setup.sh makes the store with a branch certificate)");
+            }
         }
 
         private static void Print(string what, rcsHTTP http)

@@ -183,7 +183,8 @@ namespace PelveRa.HTTP
         protected HttpClient GetClient()
         {
             ClearResponse();
-            if (_client == null)
+            // HttpClient takes a timeout only before its first request: a changed one needs a new client.
+            if (_client == null || _client.Timeout != new TimeSpan(0, 0, TimeoutSeconds))
             {                
                 // Hands Setup's ServicePointManager callback to the handler too: Mono's HttpClient
                 // does not consult ServicePointManager when it validates a server certificate.
@@ -192,9 +193,9 @@ namespace PelveRa.HTTP
                     ServerCertificateCustomValidationCallback = (request, cert, chain, errors) =>
                         ServicePointManager.ServerCertificateValidationCallback?.Invoke(request, cert, chain, errors) ?? errors == SslPolicyErrors.None
                 });
+                _client.Timeout = new TimeSpan(0 , 0, TimeoutSeconds);
             }
 
-            _client.Timeout = new TimeSpan(0 , 0, TimeoutSeconds);
             return _client;
         }
 

@@ -84,9 +84,10 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void H2_PostSendsFormVariablesFormEncoded()
+        public void H2_PostAfterAGetSendsFormVariablesFormEncoded()
         {
             var http = new rcsHTTP { ContentType = "application/json" };
+            http.Get(_url).Wait();
             http.AddFormVariable("store", "12 & 13");
             http.AddFormVariable("till", "4");
             http.Post(_url, "ignored").Wait();
