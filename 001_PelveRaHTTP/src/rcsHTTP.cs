@@ -183,8 +183,9 @@ namespace PelveRa.HTTP
         protected HttpClient GetClient()
         {
             ClearResponse();
+            var timeout = new TimeSpan(0 , 0, TimeoutSeconds);
             // HttpClient takes a timeout only before its first request: a changed one needs a new client.
-            if (_client == null || _client.Timeout != new TimeSpan(0, 0, TimeoutSeconds))
+            if (_client == null || _client.Timeout != timeout)
             {                
                 // Hands Setup's ServicePointManager callback to the handler too: Mono's HttpClient
                 // does not consult ServicePointManager when it validates a server certificate.
@@ -193,7 +194,7 @@ namespace PelveRa.HTTP
                     ServerCertificateCustomValidationCallback = (request, cert, chain, errors) =>
                         ServicePointManager.ServerCertificateValidationCallback?.Invoke(request, cert, chain, errors) ?? errors == SslPolicyErrors.None
                 });
-                _client.Timeout = new TimeSpan(0 , 0, TimeoutSeconds);
+                _client.Timeout = timeout;
             }
 
             return _client;
