@@ -9,7 +9,9 @@ cd "$dir"
 command -v openssl >/dev/null || { export DEBIAN_FRONTEND=noninteractive; apt-get update -q; apt-get install -y -q openssl; }
 
 if [ ! -f portal.pfx ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -keyout portal.key -out portal.crt -subj "/CN=management.alreren123.biz" \
+  # Mono keeps trusted certificates by subject: a subject of its own keeps a new one from being shadowed by an old one.
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -keyout portal.key -out portal.crt \
+    -subj "/O=Portal stand-in $(date +%s%N)/CN=management.alreren123.biz" \
     -addext "subjectAltName=DNS:management.alreren123.biz,DNS:management.alreren123.com,DNS:sso.alreren123.biz,DNS:sso.alreren123.com" 2>/dev/null
   # Mono reads only the older PKCS#12 encryption.
   openssl pkcs12 -export -in portal.crt -inkey portal.key -out portal.pfx -passout pass: \
