@@ -23,6 +23,6 @@ if [ ! -f branch.crt ]; then
 fi
 
 cert-sync --quiet --user portal.crt >/dev/null
-if ! certmgr -list -c My 2>/dev/null | grep -q "branch.0042.standin"; then
+if ! certmgr -list -c My 2>/dev/null | grep "branch.0042.standin" >/dev/null; then
   certmgr -add -c My branch.crt >/dev/null
 fi
