@@ -209,7 +209,7 @@ namespace StandIns
             }
             var session = request.Cookie("PortalSession");
             var user = session != null && _sessions.TryGetValue(session, out var u) ? u : null;
-            var inventoryPage = Page("Inventory Management", $"<h1>Inventory Management</h1><p>Signed in as {Encode(user ?? "")}, branch {UserBranch}</p>");
+            Response InventoryPage() => Page("Inventory Management", $"<h1>Inventory Management</h1><p>Signed in as {Encode(user)}, branch {UserBranch}</p>");
 
             if (request.Method == "POST" && request.Path == "/Inventory/Account/Assertion")
             {
@@ -220,7 +220,7 @@ namespace StandIns
                 _samlResponses.Remove(saml);
                 session = NewId();
                 _sessions[session] = user;
-                inventoryPage = Page("Inventory Management", $"<h1>Inventory Management</h1><p>Signed in as {Encode(user)}, branch {UserBranch}</p>");
+                var inventoryPage = InventoryPage();
                 inventoryPage.SetCookie = $"PortalSession={session}; Path=/; Secure; HttpOnly";
                 return inventoryPage;
             }
@@ -247,7 +247,7 @@ namespace StandIns
                 case "/Inventory/api/InventoryMgmtApi/GetSearchLocations": return SearchLocations(request.Query);
                 case "/Inventory/api/InventoryMgmtApi/MagicBoxScanIn": return Json(ScanIn(JObject.Parse(request.Body), user));
                 case "/Inventory/api/InventoryMgmtApi/MagicBoxScanOut": return ScanOut(JObject.Parse(request.Body), user);
-                default: return inventoryPage;
+                default: return InventoryPage();
             }
         }
 

@@ -83,7 +83,7 @@ namespace StandIns
             Route("GET", "Insurance/*/*/*", (s, b, r) => InsuranceLookup(s[1], s[2], s[3]));
             Route("POST", "Insurance/Payment", (s, b, r) => InsurancePayment(b));
             Route("POST", "Pins/Payment", (s, b, r) => PinPayment(b));
-            Route("GET", "Pins/*", (s, b, r) => _products.Where(p => p.Service == "Pins" && Same(p.Brand, s[1])).Select(ProductJson));
+            Route("GET", "Pins/*", (s, b, r) => Products(s[1], "Pins"));
             Route("GET", "Reports/GetBranchTransactionReport", (s, b, r) => BranchReport(r.QueryString["fromDate"], r.QueryString["toDate"]));
             Route("GET", "Reports/*/*", (s, b, r) => Reports(s[1], s[2]));
             Route("GET", "Settings/ProductFees", (s, b, r) => new { CustomFeeCollection = _fees.OrderBy(f => (string)f["ProductName"]) });
@@ -204,13 +204,14 @@ namespace StandIns
             return new ApiError(422, new { Errors = new[] { new { ErrorCode = code, ErrorType = type, ErrorMessage = message } } });
         }
 
-        private static object ProductJson(Product p)
+        private static object ProductJson(Product p, decimal amount)
         {
-            return new { Amount = p.Min == p.Max ? p.Min : 0, ProductCode = p.Code, ProductName = p.Name, CarrierProductSku = p.Sku,
+            return new { Amount = amount, ProductCode = p.Code, ProductName = p.Name, CarrierProductSku = p.Sku,
                 Fee = p.Fee, MaxValue = p.Max, MinValue = p.Min, IsCancellable = p.Cancellable };
         }
 
-        private IEnumerable<object> Products(string brand, string service) => _products.Where(p => Same(p.Brand, brand) && p.Service == service).Select(ProductJson);
+        private IEnumerable<object> Products(string brand, string service) => _products.Where(p => Same(p.Brand, brand) && p.Service == service)
+            .Select(p => ProductJson(p, p.Min == p.Max ? p.Min : 0));
 
         private Account FindAccount(string brand, string identifier)
         {
@@ -252,6 +253,8 @@ namespace StandIns
 
         private static string Receipt(Transaction t) => $"{t.ProductName} {t.Account} paid {t.Amount:0.00} fee {t.Fee:0.00} total {t.Amount + t.Fee:0.00} conf {t.ConfirmationId}";
 
+        private static string Receipts(IEnumerable<Transaction> payments) => string.Join(Environment.NewLine, payments.Select(Receipt));
+
         private static object Compensation(Transaction t)
         {
             var compensation = Math.Round(t.Amount * 0.02m, 2);
@@ -278,7 +281,7 @@ namespace StandIns
                 if (a != null) { a.Balance -= t.Amount; a.LastPaymentAmount = t.Amount; a.LastPaymentDate = t.Time; }
             }
             return new { PaymentResults = results.Select(t => new { t.ProductCode, CarrierConfirmationID = "C-" + t.ConfirmationId, ConfirmationID = t.ConfirmationId,
-                TransactionCompensationDetails = new[] { Compensation(t) } }), Receipt = string.Join(Environment.NewLine, results.Select(Receipt)),
+                TransactionCompensationDetails = new[] { Compensation(t) } }), Receipt = Receipts(results),
                 Metadata = new { CustomerName = (string)body["CustomerName"] } };
         }
 
@@ -299,7 +302,7 @@ namespace StandIns
         private object ILDResult(Account a, IEnumerable<Transaction> payments = null)
         {
             return new { AccountNumber = a.Number, RegisteredNumbers = string.Join(",", a.Phones), AccessNumbers = "18005550199",
-                PaymentResults = payments?.Select(OrderResult), Receipt = payments == null ? null : string.Join(Environment.NewLine, payments.Select(Receipt)),
+                PaymentResults = payments?.Select(OrderResult), Receipt = payments == null ? null : Receipts(payments),
                 Metadata = new { Balance = a.Balance } };
         }
 
@@ -342,8 +345,7 @@ namespace StandIns
             var claim = FindClaim(brand, claimId);
             if ((string)claim["PhoneNumber"] != phone) { throw BadRequest($"Claim {claimId} does not belong to {phone}"); }
             var product = _products.First(p => p.Service == "Insurance" && Same(p.Brand, brand));
-            return new { Customer = claim["Customer"], Product = new { Amount = (decimal)claim["Premium"], ProductCode = product.Code, ProductName = product.Name,
-                CarrierProductSku = product.Sku, Fee = product.Fee, MaxValue = product.Max, MinValue = product.Min, IsCancellable = product.Cancellable } };
+            return new { Customer = claim["Customer"], Product = ProductJson(product, (decimal)claim["Premium"]) };
         }
 
         private object InsurancePayment(JToken body)
@@ -419,7 +421,7 @@ namespace StandIns
         private object TopupPayment(JToken body)
         {
             var payments = body["Order"].Select(o => Pay("Topups", o, (string)body["PhoneNumber"], (string)body["RequestId"])).ToList();
-            return new { ConfirmationID = payments[0].ConfirmationId, Receipt = string.Join(Environment.NewLine, payments.Select(Receipt)),
+            return new { ConfirmationID = payments[0].ConfirmationId, Receipt = Receipts(payments),
                 Metadata = new { RequestId = (string)body["RequestId"], PhoneNumber = (string)body["PhoneNumber"] },
                 PaymentResults = payments.Select(t => new { t.ProductCode, CarrierConfirmationID = "C-" + t.ConfirmationId, ConfirmationID = t.ConfirmationId,
                     TransactionCompensationDetails = Compensation(t) }) };
@@ -446,7 +448,7 @@ namespace StandIns
             var payments = body["Order"].Select(o => Pay("Utility", o, account, (string)body["RequestId"])).ToList();
             var a = FindAccount(payments[0].Brand, account);
             a.Balance -= payments.Sum(t => t.Amount);
-            return new { AccountNumber = account, Receipt = string.Join(Environment.NewLine, payments.Select(Receipt)),
+            return new { AccountNumber = account, Receipt = Receipts(payments),
                 Metadata = new { Balance = a.Balance }, PaymentResults = payments.Select(OrderResult) };
         }
 
