@@ -74,7 +74,7 @@ namespace ZALNOZA.ElavonConverge
 				_paymentGatewayID = results.OpenPaymentData.paymentGatewayId;
 				result = results.OpenPaymentData.result;
 			}
-			else if (results?.CWSEvents[0] != null)
+			else if (results?.CWSEvents?.FirstOrDefault() != null)
 			{
 				result = results.CWSEvents[0].statusDetails;
 			}
@@ -257,8 +257,9 @@ namespace ZALNOZA.ElavonConverge
 						Log("PaymentComplete - TransactionComplete callback");
 						_callback.TransactionComplete(data, "");
 					}
-					catch (Exception)
+					catch (Exception ex)
 					{
+						Log("PaymentComplete exception", ex);
 					}
 				}
 				else
@@ -268,8 +269,9 @@ namespace ZALNOZA.ElavonConverge
 						Log("PaymentComplete - TransactionComplete callback, Unknown Error");
 						_callback.TransactionComplete(null, "Unknown Error");
 					}
-					catch (Exception)
+					catch (Exception ex)
 					{
+						Log("PaymentComplete exception", ex);
 					}
 				}
 			}
