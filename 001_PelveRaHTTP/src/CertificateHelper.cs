@@ -26,7 +26,7 @@ namespace PelveRa.HTTP
                 var normCert = cert;
 
                 string certSubject = normCert.Subject.ToLower(new System.Globalization.CultureInfo("en-US", false));
-                if (IsGoodCert(normCert) || noFilter)
+                if (noFilter || IsGoodCert(normCert))
                 {
                     certs.Add(new CertInfo()
                     {
@@ -51,9 +51,16 @@ namespace PelveRa.HTTP
             List<CertInfo> storeCerts = new List<CertInfo>();
             var store = new System.Security.Cryptography.X509Certificates.X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.OpenExistingOnly);
-            GetCertificates(store, storeCerts, true);
-            store.Close();
+            try
+            {
+                GetCertificates(store, storeCerts, true);
+            }
+            finally
+            {
+                store.Close();
+            }
 
+            CertListString = "";
             foreach (var cert in storeCerts)
             {
                 CertListString += $"{cert.SerialNum}|{cert.Subject}|{cert.Effective}|{cert.Expiration}" + Environment.NewLine;

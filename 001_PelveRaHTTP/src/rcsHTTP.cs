@@ -117,8 +117,10 @@ namespace PelveRa.HTTP
             {
                 var client = GetClient();
                 using(HttpContent content = GetContent(message))
+                using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, new Uri(url)) { Content = content })
                 {
-                    HttpResponseMessage result = await client.PostAsync(new Uri(url), content).ConfigureAwait(false);                    
+                    AttachHeader(request);
+                    HttpResponseMessage result = await client.SendAsync(request).ConfigureAwait(false);                    
                     await ParseResult(result).ConfigureAwait(false);   
                 }                
             }
@@ -176,6 +178,8 @@ namespace PelveRa.HTTP
             if (content == null ) { return; }
             foreach (var header in _headers)
             {
+                // A header that the request's content already carries is not sent twice.
+                if (content.Content != null && content.Content.Headers.TryGetValues(header.Key, out _)) { continue; }
                 content.Headers.TryAddWithoutValidation(header.Key, header.Value);
             }
         }
@@ -207,16 +211,16 @@ namespace PelveRa.HTTP
             LastStatusCode = (int)result.StatusCode;
             var content = await result.Content.ReadAsStringAsync().ConfigureAwait(false);
             LastResponse = content;
-            LastResponseHeaders = GetHeaderAsString(result.Content);
+            LastResponseHeaders = GetHeaderAsString(result.Headers) + GetHeaderAsString(result.Content?.Headers);
         }
 
-        protected static string GetHeaderAsString(HttpContent content)
+        protected static string GetHeaderAsString(HttpHeaders headers)
         {
             var sb = new StringBuilder();
 
-            if (content != null)
+            if (headers != null)
             {
-                foreach (KeyValuePair<string, IEnumerable<string>> header in content.Headers)
+                foreach (KeyValuePair<string, IEnumerable<string>> header in headers)
                 {
                     var headerVals = new StringBuilder();
 

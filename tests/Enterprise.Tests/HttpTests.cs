@@ -37,7 +37,7 @@ namespace Enterprise.Tests
             {
                 var context = await _listener.GetContextAsync();
                 var body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                var text = $"{context.Request.HttpMethod}|{context.Request.Headers["X-Caller"]}|{context.Request.ContentType}|{body}";
+                var text = $"{context.Request.HttpMethod}|{context.Request.Headers["X-Caller"]}{context.Request.Headers["Authorization"]}|{context.Request.ContentType}|{body}";
                 var bytes = System.Text.Encoding.UTF8.GetBytes(text);
                 context.Response.StatusCode = 201;
                 context.Response.ContentType = "text/x-echo";
@@ -81,6 +81,11 @@ namespace Enterprise.Tests
 
             Assert.Equal(201, http.LastStatusCode);
             Assert.Equal("POST||application/json; charset=utf-8|{\"sku\":7}", http.LastResponse);
+
+            http.AddHeader("X-Caller", "till-7");
+            http.AddHeader("Authorization", "Bearer t1");
+            http.Post(_url, "{}").Wait();
+            Assert.Equal("POST|till-7Bearer t1|application/json; charset=utf-8|{}", http.LastResponse);
         }
 
         [Fact]

@@ -177,7 +177,7 @@ namespace Enterprise.Tests
         [Fact]
         public void H4_CertificateListNamesTheBranchCertificate()
         {
-            var certificates = new CertificateHelper { SubjectContains = "=branch." };
+            var certificates = new CertificateHelper();
             certificates.BuildCertListString();
             Assert.Contains("|CN=branch.0042.standin, O=Stand-in Stores|", certificates.CertListString);
         }
