@@ -197,14 +197,12 @@ namespace ZALNOZA.SOLVEREL.Inventory
 
         public string GetInStockItems()
         {
-            // Passes the Direction property but hard-codes "100" and "asc" for the remaining
-            // arguments. ResultLength and PageSize are not used here.
-            return alreren.InStockItems(URL, Username, Password, Direction, "100", "asc").GetAwaiter().GetResult();
+            return AsyncHelper.RunSync(() => alreren.InStockItems(URL, Username, Password, PageSize, ResultLength, Direction));
         }
 
         public string GetSerialBySku()
         {
-            return GetSerialBySkuAsync(URL, Username, Password, SKU, ResultLength, PageSize).GetAwaiter().GetResult();
+            return AsyncHelper.RunSync(() => GetSerialBySkuAsync(URL, Username, Password, SKU, ResultLength, PageSize));
         }
 
         private async Task<string> GetSerialBySkuAsync(string url, string username, string password, string sku, string length, string pageSize)
@@ -216,28 +214,26 @@ namespace ZALNOZA.SOLVEREL.Inventory
         {
             // Serials is a comma-separated list; entries are not trimmed, so "A, B" yields " B".
             var serialLines = Serials.Split(',');
-            return SubmitSerialsReceiveAsync(URL, Username, Password, serialLines).GetAwaiter().GetResult();
+            return AsyncHelper.RunSync(() => SubmitSerialsReceiveAsync(URL, Username, Password, serialLines));
         }
 
         public string SerialShip()
         {
             var serialLines = Serials.Split(',');
-            return SubmitSerialsShipAsync(URL, Username, Password, serialLines, ToBranch, LocationType)
-                                   .GetAwaiter().GetResult();
+            return AsyncHelper.RunSync(() => SubmitSerialsShipAsync(URL, Username, Password, serialLines, ToBranch, LocationType));
         }
 
         public string BranchSearch()
         {
             var sFilter = this.GetSearchFilter(SearchFilter);
 
-            return SearchDestinationAsync(URL, Username, Password, SearchField, sFilter).GetAwaiter().GetResult();
+            return AsyncHelper.RunSync(() => SearchDestinationAsync(URL, Username, Password, SearchField, sFilter));
         }
 
         public string Logout()
         {
-            var response = SubmitInventoryLogout();
-            response.Wait();
-            return response.Result.ToString();
+            var response = AsyncHelper.RunSync(() => SubmitInventoryLogout());
+            return response.ToString();
         }
 
         private async Task<string> SearchDestinationAsync(string url, string username,

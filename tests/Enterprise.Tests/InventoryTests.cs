@@ -1,12 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json;
 using PelveRa.HTTP;
 using StandIns;
 using Xunit;
 using ZALNOZA.SOLVEREL.Inventory;
 using ZALNOZA.SOLVEREL.Inventory.Alreren;
+using ZALNOZA.SOLVEREL.Inventory.Web;
 
 namespace Enterprise.Tests
 {
@@ -26,6 +28,21 @@ namespace Enterprise.Tests
             return sync;
         }
 
+        /// <summary>A UI thread's context: while the thread blocks in the call, nothing posted to it runs.</summary>
+        private sealed class BlockedUiContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { }
+        }
+
+        private static string OnBlockedUiThread(Func<string> call)
+        {
+            string result = null;
+            var thread = new Thread(() => { SynchronizationContext.SetSynchronizationContext(new BlockedUiContext()); result = call(); }) { IsBackground = true };
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "the call did not return on a UI thread");
+            return result;
+        }
+
         [Fact]
         public void I1_InitPicksTheBranchCertificateOrListsThemAll()
         {
@@ -37,6 +54,12 @@ namespace Enterprise.Tests
             none.Init();
             Assert.Equal("ERROR: IAS Cert Store Count Is 0", none.InitError);
             Assert.Contains("CN=branch.0042.standin", none.GetCertString());
+
+            var engine = new AlrerenEngine();
+            Assert.Contains("CN=branch.0042.standin", engine.GetCertListString());
+            Assert.True(engine.Init(false, "=branch."));
+            Assert.Equal("", new HtmlBrowser("<html><title>Sign in</title></html>").GetElementAttributeByName("input", "SAMLRequest", "value"));
+            Assert.Equal("", new HtmlBrowser("<html><title>Sign in</title></html>").GetTagInnerTextByName("input", "State"));
         }
 
         [Fact]
@@ -57,7 +80,7 @@ namespace Enterprise.Tests
             sync.SKU = "PHN-A1";
             Assert.Contains(JsonConvert.DeserializeObject<SerialResultObject>(sync.GetSerialBySku()).handsets, h => h.SerialNumber == "A1-0003");
             sync.ResultLength = "1";
-            Assert.Single(JsonConvert.DeserializeObject<SerialResultObject>(sync.GetSerialBySku()).handsets);
+            Assert.Single(JsonConvert.DeserializeObject<SerialResultObject>(OnBlockedUiThread(sync.GetSerialBySku)).handsets);
         }
 
         [Fact]
@@ -121,7 +144,7 @@ namespace Enterprise.Tests
         {
             var sync = Sync();
             Assert.StartsWith("{", sync.GetInStockItems());
-            Assert.Equal("True", sync.Logout());
+            Assert.Equal("True", OnBlockedUiThread(sync.Logout));
             sync.Password = "wrong";
             Assert.Equal("ERROR: Failed to Login", sync.GetInStockItems());
         }

@@ -310,9 +310,10 @@ namespace ZALNOZA.SOLVEREL.Inventory.Alreren
 			string fullKey = string.Empty;
 
             // Each filter fills exactly one query field and sends 0 or an empty string for the
-            // others; the search text goes into the URL without encoding.
+            // others; the search text goes into the URL encoded.
             if (String.IsNullOrEmpty(searchField))
 				return "ERROR: Invalid Search parameter";
+			searchField = Uri.EscapeDataString(searchField);
 			// Search requested
 			switch (searchFilter)
 			{

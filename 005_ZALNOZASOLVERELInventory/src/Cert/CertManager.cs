@@ -25,9 +25,7 @@ namespace ZALNOZA.SOLVEREL.Inventory.Cert
     }
 
     /// <summary>
-    /// GetIASCertificate fills the lists and dictionary only once: a second call appends to the
-    /// lists again and throws on the duplicate dictionary keys. That exception is caught, so a
-    /// repeat call returns null.
+    /// GetIASCertificate refills the lists and dictionary from the store on every call.
     /// </summary>
     public class CertManager
     {
@@ -38,8 +36,7 @@ namespace ZALNOZA.SOLVEREL.Inventory.Cert
         {
             get
             {
-                // Reading CertListString before Init loads the store as a side effect, and then
-                // Init's own lookup fails because it is the second call.
+                // Reading CertListString before Init loads the store as a side effect.
                 if (IsCertListCreated == false)
                 {
                     if (GetIASCertificate() == null)
@@ -69,10 +66,12 @@ namespace ZALNOZA.SOLVEREL.Inventory.Cert
                     // OpenExistingOnly throws if the CurrentUser\My store does not exist. The
                     // catch below turns that into a null result.
                     store.Open(OpenFlags.OpenExistingOnly);
+                    FilteredCertList.Clear();
+                    AllCertList.Clear();
                     GetCertificates(store, FilteredCertList);
                     GetCertificates(store, AllCertList, true);
-                    CertStore.Add(CertFilter.All, AllCertList);
-                    CertStore.Add(CertFilter.IAS, FilteredCertList);
+                    CertStore[CertFilter.All] = AllCertList;
+                    CertStore[CertFilter.IAS] = FilteredCertList;
 					if (AllCertList.Count > 0)
 						IsCertListCreated = true;
                     if (CertStore[CertFilter.IAS].Count > 0)

@@ -39,10 +39,10 @@ namespace ZALNOZA.SOLVEREL.Inventory.Web
 
         public string GetElementAttributeByName(string tag, string name, string attribute)
         {
-            // SelectNodes returns null when nothing matches, so the Count check does not cover a
-            // page without that tag.
+            // SelectNodes returns null when nothing matches, so a page without that tag gives an
+            // empty string.
             var nodes = mainDoc.DocumentNode.SelectNodes(string.Format("//{0}", tag));
-            if (nodes.Count > 0)
+            if (nodes?.Count > 0)
             {
                 foreach (HtmlNode n in nodes)
                 {
@@ -72,7 +72,7 @@ namespace ZALNOZA.SOLVEREL.Inventory.Web
         public string GetTagInnerTextByName(string tag, string name)
         {
             var nodes = mainDoc.DocumentNode.SelectNodes(string.Format("//{0}", tag));
-            if (nodes.Count > 0)
+            if (nodes?.Count > 0)
             {
                 foreach (HtmlNode n in nodes)
                 {
