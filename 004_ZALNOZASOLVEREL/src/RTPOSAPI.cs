@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using RestSharp;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -47,23 +48,22 @@ namespace ZALNOZA.SOLVEREL
                 if (pi.PropertyType == typeof(string))
                 {
                     header.Append(pi.Name + ",");
-                    // String values are wrapped in double quotes but inner quotes are not doubled,
-                    // so a value that itself holds a quote or a line break will split or shift the
-                    // row for a CSV reader. A null string becomes an empty pair of quotes.
-                    ret.Append("\"" + pi.GetValue(o) + "\",");
+                    // String values are wrapped in double quotes and inner quotes are doubled, so a
+                    // value that holds a quote or a line break stays one column. A null string
+                    // becomes an empty pair of quotes.
+                    ret.Append("\"" + pi.GetValue(o)?.ToString().Replace("\"", "\"\"") + "\",");
                 }
                 else if (pi.PropertyType == typeof(int))
                 {
                     header.Append(pi.Name + ",");
-                    // Numbers are written with the current culture as well; in a culture that uses
-                    // a comma as decimal separator a decimal such as 12.50 is written as "12,50"
-                    // unquoted and reads as two columns.
+                    // Numbers are written unquoted; decimals use the invariant culture, so 12.50 is
+                    // "12.50" in every culture and never adds a column.
                     ret.Append(pi.GetValue(o) + ",");
                 }
                 else if (pi.PropertyType == typeof(decimal))
                 {
                     header.Append(pi.Name + ",");
-                    ret.Append(pi.GetValue(o) + ",");
+                    ret.Append(((decimal)pi.GetValue(o)).ToString(CultureInfo.InvariantCulture) + ",");
                 }
                 else if (pi.PropertyType == typeof(DateTime) || pi.PropertyType == typeof(Nullable<DateTime>))
                 {
@@ -263,15 +263,13 @@ namespace ZALNOZA.SOLVEREL
                     string stat = StatusDescription;
                     // The description is cleared first so the error lines come before the original
                     // reason phrase, which is appended last. If the body deserializes to null the
-                    // description stays empty.
+                    // description stays empty; a body without an error list keeps the reason phrase.
                     StatusDescription = "";
                     Log(response.Content);
                     var ret = Newtonsoft.Json.JsonConvert.DeserializeObject<IASErrors>(response.Content);
                     if (ret != null)
                     {
-                        // If the body parses but has no Errors list, the loop throws, the catch
-                        // swallows it and StatusDescription is left empty.
-                        foreach (var error in ret.Errors)
+                        foreach (var error in ret.Errors ?? new List<ErrorInfo>())
                         {
                             StatusDescription += string.Format("{0} ({1}) - {2}", error.ErrorCode, error.ErrorType, error.ErrorMessage) + Environment.NewLine;
                         }
@@ -440,11 +438,11 @@ namespace ZALNOZA.SOLVEREL
             AddDefaultHeaders(request);
             IRestResponse<ILDLookupModel> response = client.Execute<ILDLookupModel>(request);
             ParseResponse(response);
-            // On 200 the product list is cached and its size copied into Count. If Products is
-            // null on a 200 response, the Count assignment throws.
-            if (response.StatusCode == HttpStatusCode.OK)
+            // On 200 the product list is cached and its size copied into Count; a missing list
+            // counts as empty.
+            if (response.StatusCode == HttpStatusCode.OK && response.Data != null)
             {
-                _lookupModels = response.Data.Products;
+                _lookupModels = response.Data.Products ?? new List<ProductModel>();
                 response.Data.Count = _lookupModels.Count;
             }
             else if (response?.Data != null)
@@ -887,9 +885,8 @@ namespace ZALNOZA.SOLVEREL
             RestClient client = new RestClient(BaseUrl);
 
             var request = new RestRequest("Topups/GetDynamicFee/{amount}/{productCode}", Method.GET);
-            // decimal.ToString uses the current culture, so an amount of 10.5 becomes "10,5" in
-            // the URL under a comma-decimal culture.
-            request.AddUrlSegment("amount", amount.ToString());
+            // The invariant culture keeps an amount of 10.5 as "10.5" in the URL in every culture.
+            request.AddUrlSegment("amount", amount.ToString(CultureInfo.InvariantCulture));
             request.AddUrlSegment("productCode", productCode);
 
             AddDefaultHeaders(request);

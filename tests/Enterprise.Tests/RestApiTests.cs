@@ -188,13 +188,13 @@ namespace Enterprise.Tests
         [Fact]
         public void CsvRulesOfExtensions()
         {
-            Assert.Equal("Name,Count,Price,When,Ok" + Environment.NewLine + "\"a\"b\",3,1.5,,True", new Row().ToCSV());
-            Assert.Equal("\"a\"b\",3,1.5,,True", new Row().ToCSV(noHeader: true));
+            Assert.Equal("Name,Count,Price,When,Ok" + Environment.NewLine + "\"a\"\"b\",3,1.5,,True", new Row().ToCSV());
+            Assert.Equal("\"a\"\"b\",3,1.5,,True", new Row().ToCSV(noHeader: true));
             Assert.Equal("", ((object)null).ToCSV());
             Assert.Throws<ArgumentOutOfRangeException>(() => new object().ToCSV());
 
             var list = new List<Row> { new Row(), new Row { Name = "c", Count = 4 } };
-            Assert.Equal("Name,Count,Price,When,Ok" + Environment.NewLine + "\"a\"b\",3,1.5,,True" + Environment.NewLine + "\"c\",4,1.5,,True" + Environment.NewLine, list.ListToCSV());
+            Assert.Equal("Name,Count,Price,When,Ok" + Environment.NewLine + "\"a\"\"b\",3,1.5,,True" + Environment.NewLine + "\"c\",4,1.5,,True" + Environment.NewLine, list.ListToCSV());
             Assert.Equal("", new Row().ListToCSV());
 
             Assert.Equal("k|v" + Environment.NewLine + "n|2" + Environment.NewLine, new Dictionary<string, object> { ["k"] = "v", ["n"] = 2 }.MetadataToCSV());
