@@ -23,17 +23,15 @@ namespace PelveRa.HTTP
             while (enumerator.MoveNext())
             {
                 var cert = enumerator.Current;
-                var normCert = cert;
 
-                string certSubject = normCert.Subject.ToLower(new System.Globalization.CultureInfo("en-US", false));
-                if (noFilter || IsGoodCert(normCert))
+                if (noFilter || IsGoodCert(cert))
                 {
                     certs.Add(new CertInfo()
                     {
-                        Subject = normCert.Subject,
-                        SerialNum = Regex.Replace(normCert.SerialNumber, ".{2}", "$0 "),
-                        Effective = DateTime.TryParse(normCert.GetEffectiveDateString(), out DateTime effective) ? effective : DateTime.MinValue,
-                        Expiration = DateTime.TryParse(normCert.GetExpirationDateString(), out DateTime expiration) ? expiration : DateTime.MinValue,
+                        Subject = cert.Subject,
+                        SerialNum = Regex.Replace(cert.SerialNumber, ".{2}", "$0 "),
+                        Effective = DateTime.TryParse(cert.GetEffectiveDateString(), out DateTime effective) ? effective : DateTime.MinValue,
+                        Expiration = DateTime.TryParse(cert.GetExpirationDateString(), out DateTime expiration) ? expiration : DateTime.MinValue,
                         Cert = cert
                     });
                 }
@@ -49,7 +47,7 @@ namespace PelveRa.HTTP
         {
             Log("BuildCertListString");
             List<CertInfo> storeCerts = new List<CertInfo>();
-            var store = new System.Security.Cryptography.X509Certificates.X509Store(StoreName.My, StoreLocation.CurrentUser);
+            var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.OpenExistingOnly);
             try
             {

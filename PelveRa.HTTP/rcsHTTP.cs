@@ -173,14 +173,14 @@ namespace PelveRa.HTTP
             }
         }
 
-        protected void AttachHeader(HttpRequestMessage content)
+        protected void AttachHeader(HttpRequestMessage request)
         {
-            if (content == null ) { return; }
+            if (request == null ) { return; }
             foreach (var header in _headers)
             {
                 // A header that the request's content already carries is not sent twice.
-                if (content.Content != null && content.Content.Headers.TryGetValues(header.Key, out _)) { continue; }
-                content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                if (request.Content != null && request.Content.Headers.TryGetValues(header.Key, out _)) { continue; }
+                request.Headers.TryAddWithoutValidation(header.Key, header.Value);
             }
         }
 
