@@ -45,7 +45,7 @@ namespace ZALNOZA.ElavonConverge
 			// in the process is limited to TLS 1.1 and 1.2 from here on.
 			ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 			_callback = callback;
-			_cws = new CWSWrapper.CWS();
+			_cws = new CWS();
 			// This is 195 seconds, long enough for the cardholder to finish at the reader.
 			_cws.MaxWaitMillis = 195000;
 			_cws.Start(LogFile, LogLevel);
@@ -115,7 +115,7 @@ namespace ZALNOZA.ElavonConverge
 			{
 				paymentGatewayId = _paymentGatewayID,
 				partialApprovalAllowed = PartialApprovalAmountsAllowed,
-				baseTransactionAmount = new Money(CWSWrapper.CurrencyCode.USD, cents), //The amount to be transacted
+				baseTransactionAmount = new Money(CurrencyCode.USD, cents), //The amount to be transacted
 				tenderType = TenderType.CARD,
 				transactionType = TransactionType.SALE,
 				cardType = cardType
@@ -142,7 +142,7 @@ namespace ZALNOZA.ElavonConverge
 			var args = new PaymentArgs()
 			{
 				paymentGatewayId = _paymentGatewayID,
-				baseTransactionAmount = new Money(CWSWrapper.CurrencyCode.USD, cents),
+				baseTransactionAmount = new Money(CurrencyCode.USD, cents),
 				tenderType = TenderType.CARD,
 				transactionType = TransactionType.STANDALONE_REFUND
 			};
@@ -159,7 +159,7 @@ namespace ZALNOZA.ElavonConverge
 					transactionID,
 					TenderType.CARD,
 					cardType,
-					new Money(CWSWrapper.CurrencyCode.USD, cents),
+					new Money(CurrencyCode.USD, cents),
 					"",
 					NotifyCWSEvent, PaymentComplete);
 			}
@@ -173,7 +173,7 @@ namespace ZALNOZA.ElavonConverge
 			{
 				paymentGatewayId = _paymentGatewayID,
 				originalTransId = transactionID,
-				baseTransactionAmount = new Money(CWSWrapper.CurrencyCode.USD, (long)(amount * 100)),
+				baseTransactionAmount = new Money(CurrencyCode.USD, (long)(amount * 100)),
 				tenderType = TenderType.CARD,
 				transactionType = TransactionType.VOID,
 			};
@@ -247,7 +247,7 @@ namespace ZALNOZA.ElavonConverge
 							}
 							else if (data.errors[0].Contains("ECLCardReaderCanceled"))
 							{
-								data.resultMessage = $"Transaction was cancelled";
+								data.resultMessage = "Transaction was cancelled";
 							}
 							else
 							{
@@ -307,14 +307,14 @@ namespace ZALNOZA.ElavonConverge
 		{
 			// The signature is drawn to a temporary file and read back as base64. If Draw or the
 			// read throws, an empty string is returned and the temporary file is left behind.
-			var tempPath = System.IO.Path.GetTempFileName();
+			var tempPath = Path.GetTempFileName();
 			byte[] bytes = Encoding.UTF8.GetBytes(sig);
 			IngenicoSignature.Load(bytes, bytes.Length, true);
 			string result = "";
 			try
 			{
 				IngenicoSignature.Draw(tempPath, ImageFormat.Png);
-				result = System.Convert.ToBase64String(System.IO.File.ReadAllBytes(tempPath));
+				result = Convert.ToBase64String(File.ReadAllBytes(tempPath));
 				File.Delete(tempPath);
 				return result;
 			}
@@ -326,14 +326,14 @@ namespace ZALNOZA.ElavonConverge
 
 		public string SignatureToBase64Bitmap(string sig)
 		{
-			var tempPath = System.IO.Path.GetTempFileName();
+			var tempPath = Path.GetTempFileName();
 			byte[] bytes = Encoding.UTF8.GetBytes(sig);
 			IngenicoSignature.Load(bytes, bytes.Length, true);
 			string result = "";
 			try
 			{
 				IngenicoSignature.Draw(tempPath, ImageFormat.Bmp);
-				result = System.Convert.ToBase64String(System.IO.File.ReadAllBytes(tempPath));
+				result = Convert.ToBase64String(File.ReadAllBytes(tempPath));
 				File.Delete(tempPath);
 				return result;
 			}
