@@ -119,10 +119,8 @@ namespace ZALNOZA.SOLVEREL
             StringBuilder ret = new StringBuilder();
 
 
-            if (o is Dictionary<string, object>)
+            if (o is Dictionary<string, object> dict)
             {
-                Dictionary<string, object> dict = o as Dictionary<string, object>;
-
                 foreach (KeyValuePair<string, object> kvp in dict)
                 {
                     ret.AppendLine(kvp.Key + "|" + kvp.Value);
@@ -141,10 +139,8 @@ namespace ZALNOZA.SOLVEREL
         {
             StringBuilder ret = new StringBuilder();
             bool noHeader = false;
-            if (o is System.Collections.IList)
+            if (o is System.Collections.IList list)
             {
-                var list = o as System.Collections.IList;
-
                 foreach (var item in list)
                 {
                     // ToCSV returns "" for a null element, so a null item still adds an empty
@@ -193,7 +189,7 @@ namespace ZALNOZA.SOLVEREL
         protected List<CustomFee> _productFees;
         #endregion
 
-        #region contructors
+        #region constructors
         public RestApi() { }
         public RestApi(string apiKey,string apiToken)
         {
@@ -244,7 +240,7 @@ namespace ZALNOZA.SOLVEREL
                 try
                 {
                     Log(response.Content);
-                    var ret = Newtonsoft.Json.JsonConvert.DeserializeObject<IASMessage>(response.Content);
+                    var ret = JsonConvert.DeserializeObject<IASMessage>(response.Content);
                     if (ret != null && !string.IsNullOrWhiteSpace(ret.Message))
                     {
                         StatusDescription = string.Format("{0} : {1}", ret.Message, StatusDescription);
@@ -266,7 +262,7 @@ namespace ZALNOZA.SOLVEREL
                     // description stays empty; a body without an error list keeps the reason phrase.
                     StatusDescription = "";
                     Log(response.Content);
-                    var ret = Newtonsoft.Json.JsonConvert.DeserializeObject<IASErrors>(response.Content);
+                    var ret = JsonConvert.DeserializeObject<IASErrors>(response.Content);
                     if (ret != null)
                     {
                         foreach (var error in ret.Errors ?? new List<ErrorInfo>())
@@ -1134,7 +1130,7 @@ namespace ZALNOZA.SOLVEREL
         /// <summary>
         /// Returns an empty string rather than null when no payment results were received.
         /// </summary>
-        public string PaymentResultsAsCSV { get { if (PaymentResults == null) return ""; return PaymentResults.ListToCSV(); ; } }
+        public string PaymentResultsAsCSV { get { if (PaymentResults == null) return ""; return PaymentResults.ListToCSV(); } }
 
     }
     public class ProductOrderResult
@@ -1165,7 +1161,7 @@ namespace ZALNOZA.SOLVEREL
         public string AccountNumber { get; set; }
         public string PhoneNumber { get; set; }
         public List<ProductModel> Products { get; set; }
-        public string ProductsAsCSV { get { if (Products == null) return ""; return Products.ListToCSV(); ; } }
+        public string ProductsAsCSV { get { if (Products == null) return ""; return Products.ListToCSV(); } }
 
     }
     public class TopupsPaymentModel
@@ -1184,10 +1180,10 @@ namespace ZALNOZA.SOLVEREL
         /// Only a Dictionary&lt;string, object&gt; metadata value yields output; other shapes give
         /// an empty string, as MetadataToCSV skips them.
         /// </summary>
-        public string MetadataAsCSV { get { if (Metadata == null) return ""; return Extensions.MetadataToCSV(Metadata); ; } }
+        public string MetadataAsCSV { get { if (Metadata == null) return ""; return Extensions.MetadataToCSV(Metadata); } }
 
         public List<PaymentOrderResult> PaymentResults { get; set; }
-        public string PaymentResultsAsCSV { get { if (PaymentResults == null) return ""; return PaymentResults.ListToCSV(); ; } }
+        public string PaymentResultsAsCSV { get { if (PaymentResults == null) return ""; return PaymentResults.ListToCSV(); } }
 
     }
 }
