@@ -56,9 +56,9 @@ namespace ZALNOZA.SOLVEREL.Inventory.Alreren
         /// before any other operation. When no branch certificate matches it returns false, leaves
         /// InitError set and leaves WebNet uninitialised.
         /// </summary>
-        public bool Init(bool IsProd, string subjectContains)
+        public bool Init(bool isProd, string subjectContains)
         {
-            this.IsProd = IsProd;
+            this.IsProd = isProd;
             this.SubjectContains = subjectContains;
             // Copied before the lookup because CertManager filters on its own SubjectContains, not
             // on this engine's.
@@ -307,7 +307,7 @@ namespace ZALNOZA.SOLVEREL.Inventory.Alreren
 			string searchUrl = IsProd ? "https://management.alreren123.com/Inventory/api/InventoryMgmtApi/GetSearchLocations?"
 									  : "https://management.alreren123.biz/Inventory/api/InventoryMgmtApi/GetSearchLocations?";
 
-			string fullKey = string.Empty;
+			string fullUrl = string.Empty;
 
             // Each filter fills exactly one query field and sends 0 or an empty string for the
             // others; the search text goes into the URL encoded.
@@ -318,29 +318,29 @@ namespace ZALNOZA.SOLVEREL.Inventory.Alreren
 			switch (searchFilter)
 			{
 				case SearchFilter.Address:
-					fullKey = $"{searchUrl}address={searchField}&branchCode=0&businessName=&carrierCode=METRO&warehouseId=0&zip=";
+					fullUrl = $"{searchUrl}address={searchField}&branchCode=0&businessName=&carrierCode=METRO&warehouseId=0&zip=";
 					break;
 				case SearchFilter.BranchID:
-					fullKey = $"{searchUrl}address=&branchCode={searchField}&businessName=&carrierCode=METRO&warehouseId=0&zip=";  
+					fullUrl = $"{searchUrl}address=&branchCode={searchField}&businessName=&carrierCode=METRO&warehouseId=0&zip=";  
 					break;
 				case SearchFilter.LocationName:
-					fullKey = $"{searchUrl}address=&branchCode=0&businessName={searchField}&carrierCode=METRO&warehouseId=0&zip=";
+					fullUrl = $"{searchUrl}address=&branchCode=0&businessName={searchField}&carrierCode=METRO&warehouseId=0&zip=";
 					break;
 				case SearchFilter.WarehouseID:
-					fullKey = $"{searchUrl}address=&branchCode=0&businessName=&carrierCode=METRO&warehouseId={searchField}&zip=";
+					fullUrl = $"{searchUrl}address=&branchCode=0&businessName=&carrierCode=METRO&warehouseId={searchField}&zip=";
 					break;
 				case SearchFilter.ZipCode:
-					fullKey = $"{searchUrl}address=&branchCode=0&businessName=&carrierCode=METRO&warehouseId=0&zip={searchField}";
+					fullUrl = $"{searchUrl}address=&branchCode=0&businessName=&carrierCode=METRO&warehouseId=0&zip={searchField}";
 					break;
 				default:
 					return "ERROR: Invalid Search filter";
 			}
 
-			// Kept as a guard although every switch branch that does not return sets fullKey.
-			if (string.IsNullOrEmpty(fullKey))
+			// Kept as a guard although every switch branch that does not return sets fullUrl.
+			if (string.IsNullOrEmpty(fullUrl))
 				return "ERROR: Invalid Search URL";
 	
-			var searchResult = await WebNet.Instance.HttpsGetRequestString(fullKey);
+			var searchResult = await WebNet.Instance.HttpsGetRequestString(fullUrl);
 
 			return searchResult;
 		}
@@ -429,7 +429,7 @@ namespace ZALNOZA.SOLVEREL.Inventory.Alreren
 		/// SSO host, then SAMLResponse back to the portal. The session lives in WebNet's cookies
 		/// between steps.
 		/// </summary>
-		private async Task<string> Login(string url, string _username, string _password)
+		private async Task<string> Login(string url, string username, string password)
         {
 			string postRep = await WebNet.Instance.HttpsGetRequestString(url);
 			Logger.Log("postRep Result: {0}", postRep);
@@ -499,9 +499,9 @@ namespace ZALNOZA.SOLVEREL.Inventory.Alreren
             FormUrlEncodedContent formContent2 = new FormUrlEncodedContent(new[] 
             {
                 new KeyValuePair<string, string>("no_password", ""),
-                new KeyValuePair<string, string>("Password", _password),
+                new KeyValuePair<string, string>("Password", password),
                 new KeyValuePair<string, string>("State", state),
-                new KeyValuePair<string, string>("Username", _username)
+                new KeyValuePair<string, string>("Username", username)
             });
             // The credentials form action is relative, so it is appended to the SSO root chosen by
             // IsProd.

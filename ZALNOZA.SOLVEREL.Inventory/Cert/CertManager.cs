@@ -114,10 +114,9 @@ namespace ZALNOZA.SOLVEREL.Inventory.Cert
             var certEnum = store.Certificates.GetEnumerator();
             while (certEnum.MoveNext())
             {
-                var curCert = certEnum.Current;
                 // The Subject match uses the lowercased subject but SubjectContains as given, so a
                 // filter with capital letters never matches.
-                var cert = (X509Certificate2)curCert;
+                var cert = certEnum.Current;
 
                 if (IsGoodCert(cert) || noFilter)
                 {
@@ -131,7 +130,7 @@ namespace ZALNOZA.SOLVEREL.Inventory.Cert
                         SerialNum = Regex.Replace(cert.SerialNumber, ".{2}", "$0 "),
                         Effective = dtEffective,
                         Expiration = dtExpiration,
-                        Cert = curCert
+                        Cert = cert
                     });
                 }
             }
@@ -142,7 +141,7 @@ namespace ZALNOZA.SOLVEREL.Inventory.Cert
             if (cert == null)
                 return false;
 
-            if ((cert.Issuer.Contains("DO_NOT_TRUST")))
+            if (cert.Issuer.Contains("DO_NOT_TRUST"))
                 return false;
 
             DateTime dtEffective;

@@ -22,12 +22,12 @@ namespace ZALNOZA.SOLVEREL.Inventory.Web
             }
         }
 
-        public HtmlBrowser(string stream)
+        public HtmlBrowser(string html)
         {
-            if (stream.Length > 0)
+            if (html.Length > 0)
             {
                 mainDoc = new HtmlDocument();
-                mainDoc.LoadHtml(stream);
+                mainDoc.LoadHtml(html);
             }
         }
 

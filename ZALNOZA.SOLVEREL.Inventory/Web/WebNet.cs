@@ -20,7 +20,7 @@ namespace ZALNOZA.SOLVEREL.Inventory.Web
         /// </summary>
         private static HttpClient _httpClient;
 
-        private static WebNet _this;
+        private static WebNet _instance;
 
         public static WebNet Instance
         {
@@ -28,12 +28,12 @@ namespace ZALNOZA.SOLVEREL.Inventory.Web
             {
                 // Lazy creation is unsynchronized; concurrent first access can build two
                 // instances.
-                if (_this == null)
+                if (_instance == null)
                 {
-                    _this = new WebNet();
+                    _instance = new WebNet();
                 }
 
-                return _this;
+                return _instance;
             }
         }
 
