@@ -5,7 +5,7 @@ using ZALNOZA.ElavonConverge;
 
 namespace Example
 {
-    /// <summary>Part 003 against the card-reader stand-in in stubs/CWSWrapper.</summary>
+    /// <summary>ZALNOZA.ElavonConverge against the card-reader stand-in in stubs/CWSWrapper.</summary>
     public static class ConvergeExample
     {
         /// <summary>The point-of-sale program's callback: Interop binds to it dynamically, so it is public.</summary>

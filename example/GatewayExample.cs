@@ -4,7 +4,7 @@ using NormeBex.AlreRen;
 
 namespace Example
 {
-    /// <summary>Part 002: every operation of the gateway contract through a WCF channel, then the declared fault.</summary>
+    /// <summary>NormeBex.AlreRen: every operation of the gateway contract through a WCF channel, then the declared fault.</summary>
     public static class GatewayExample
     {
         public static void Run(string address)

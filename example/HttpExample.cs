@@ -3,7 +3,7 @@ using PelveRa.HTTP;
 
 namespace Example
 {
-    /// <summary>Part 001: a GET with a caller header, a POST of form variables, the user's certificates.</summary>
+    /// <summary>PelveRa.HTTP: a GET with a caller header, a POST of form variables, the user's certificates.</summary>
     public static class HttpExample
     {
         public static void Run(string url)

@@ -3,7 +3,7 @@ using ZALNOZA.SOLVEREL.Inventory;
 
 namespace Example
 {
-    /// <summary>Part 005: InventorySync against the portal stand-in (run through stubs/run.sh).</summary>
+    /// <summary>ZALNOZA.SOLVEREL.Inventory: InventorySync against the portal stand-in (run through stubs/run.sh).</summary>
     public static class InventoryExample
     {
         public static void Run(string url, string username, string password)

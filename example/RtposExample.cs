@@ -3,7 +3,7 @@ using ZALNOZA.SOLVEREL;
 
 namespace Example
 {
-    /// <summary>Part 004: RestApi against the REST API stand-in (key and token as the README gives them).</summary>
+    /// <summary>ZALNOZA.SOLVEREL: RestApi against the REST API stand-in (key and token as the README gives them).</summary>
     public static class RtposExample
     {
         public static void Run(string baseUrl, string key, string token)

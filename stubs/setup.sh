@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Makes the certificates the portal stand-in and part 005 need, once (files in stubs/certs/, ignored by git):
+# Makes the certificates the portal stand-in and ZALNOZA.SOLVEREL.Inventory need, once (files in stubs/certs/, ignored by git):
 # - portal.pfx: the stand-in's TLS certificate, its SANs naming the four portal hosts, trusted for Mono;
 # - branch.crt: a branch certificate ("=branch." in its subject) in CurrentUser\My, as CertManager expects.
 set -euo pipefail

@@ -1,4 +1,4 @@
-// Stand-in for the POS gateway server that part 002's contract (AlrerenPOSGateway) is called on.
+// Stand-in for the POS gateway server that NormeBex.AlreRen's contract (AlrerenPOSGateway) is called on.
 // A payment server can't be had: this plain stand-in implements the contract over WCF's
 // BasicHttpBinding, answers each operation with its response type, and answers a call without a
 // request with the declared fault, ServiceUnavailable.

@@ -1,4 +1,4 @@
-// Stand-in for the inventory portal and its single sign-on that part 005 (AlrerenEngine) reaches at
+// Stand-in for the inventory portal and its single sign-on that ZALNOZA.SOLVEREL.Inventory (AlrerenEngine) reaches at
 // fixed hosts (management.alreren123.biz/.com, sso.alreren123.biz/.com). The real portal can't be had:
 // this serves HTTPS on 127.0.0.1:443 with the certificate stubs/setup.sh makes, and tells the hosts
 // apart by the Host header (stubs/run.sh points them here). Sign-in is a plain stand-in: the pages

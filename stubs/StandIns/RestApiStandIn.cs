@@ -1,4 +1,4 @@
-// Stand-in for the provider's REST API that part 004 (ZALNOZA.SOLVEREL.RestApi) calls, at
+// Stand-in for the provider's REST API that ZALNOZA.SOLVEREL's RestApi calls, at
 // http://127.0.0.1:5080/POS (RestApi.BaseUrl points the client here). The real API can't be had:
 // this small replacement serves only the routes RestApi calls, from in-memory state seeded at start
 // (brands, products, accounts, a claim, customers, custom fees), and computes every answer from that

@@ -9,7 +9,7 @@ using ZALNOZA.ElavonConverge;
 
 namespace Enterprise.Tests
 {
-    /// <summary>Part 003 through Interop, with the reader stand-in in stubs/CWSWrapper.</summary>
+    /// <summary>ZALNOZA.ElavonConverge through Interop, with the reader stand-in in stubs/CWSWrapper.</summary>
     public class ConvergeTests : IDisposable
     {
         /// <summary>The caller's callback; Interop binds to it dynamically.</summary>
@@ -46,7 +46,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void C1_SetupOpensTheGatewayAndReportsWhyItCannot()
+        public void SetupOpensTheGatewayAndReportsWhyItCannot()
         {
             Assert.Equal("SUCCESS", _interop.Setup(_callback));
             var noPin = new Interop { MerchantID = "m1", UserID = "u1", PIN = " " };
@@ -54,7 +54,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void C2_ReaderSaleSendsStatusAndCompletesApproved()
+        public void ReaderSaleSendsStatusAndCompletesApproved()
         {
             _interop.Setup(_callback);
             var data = Sale(12.345m);
@@ -65,7 +65,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void C2_ManualSaleGoesThroughCardPresentAndCompletesOnce()
+        public void ManualSaleGoesThroughCardPresentAndCompletesOnce()
         {
             _interop.Setup(_callback);
             var data = Sale(20m, manual: true);
@@ -77,7 +77,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void C2_ErrorsAreRewrittenAsTheCodeSays()
+        public void ErrorsAreRewrittenAsTheCodeSays()
         {
             var closed = new Interop { MerchantID = "m1", UserID = "u1", PIN = "" };
             closed.Setup(_callback);
@@ -91,7 +91,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void C3_LinkedRefundUpToTheSaleAndStandaloneRefund()
+        public void LinkedRefundUpToTheSaleAndStandaloneRefund()
         {
             _interop.Setup(_callback);
             var sale = Sale(10m);
@@ -110,7 +110,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void C4_VoidOnceForTheSaleAmount()
+        public void VoidOnceForTheSaleAmount()
         {
             _interop.Setup(_callback);
             var sale = Sale(12.34m);
@@ -124,7 +124,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void C5_CancelAtTheReader()
+        public void CancelAtTheReader()
         {
             _interop.Setup(_callback);
             _interop.ChargeCard("CREDIT", 3m, false);
@@ -141,7 +141,7 @@ namespace Enterprise.Tests
             (char)(0x20 + ((dx & 0x1FF) >> 3)), (char)(0x20 + ((dy & 0x1FF) >> 3)), (char)(0x20 + ((dx & 7) << 3 | dy & 7)) });
 
         [Fact]
-        public void C6_SignatureOfTwoStrokesToPngAndBitmap()
+        public void SignatureOfTwoStrokesToPngAndBitmap()
         {
             // Pad coordinates, Y up: (10,10)-(40,10)-(40,30), pen up, (10,40)-(40,30).
             var sig = Absolute(10, 10) + Relative(30, 0) + Relative(0, 20) + "p" + Absolute(10, 40) + Relative(30, -10);
@@ -160,7 +160,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void C7_LogWhileDebugFileExists()
+        public void LogWhileDebugFileExists()
         {
             var folder = @"C:\temp\";
             var marker = Path.Combine(folder, "debugcc.txt");

@@ -5,11 +5,11 @@ using Xunit;
 
 namespace Enterprise.Tests
 {
-    /// <summary>Part 002: the contract through a WCF channel against the gateway stand-in.</summary>
+    /// <summary>NormeBex.AlreRen: the contract through a WCF channel against the gateway stand-in.</summary>
     public class GatewayTests
     {
         [Fact]
-        public void G1_EveryOperationAnswersAndTheDeclaredFaultArrives()
+        public void EveryOperationAnswersAndTheDeclaredFaultArrives()
         {
             var host = GatewayStandIn.Start();
             var factory = new ChannelFactory<AlrerenPOSGateway>(new BasicHttpBinding(), GatewayStandIn.Address);

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Enterprise.Tests
 {
-    /// <summary>Part 001 against a small HttpListener that echoes what it received.</summary>
+    /// <summary>PelveRa.HTTP against a small HttpListener that echoes what it received.</summary>
     public class HttpTests : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
@@ -49,7 +49,7 @@ namespace Enterprise.Tests
         public void Dispose() => _listener.Close();
 
         [Fact]
-        public void H1_GetCarriesCallerHeaderAndFillsTheResponse()
+        public void GetCarriesCallerHeaderAndFillsTheResponse()
         {
             var http = new rcsHTTP();
             http.AddHeader("X-Caller", "first");
@@ -63,7 +63,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void H1_GetToAClosedPortGivesMinusOneAndTheMessage()
+        public void GetToAClosedPortGivesMinusOneAndTheMessage()
         {
             var http = new rcsHTTP();
             http.Get($"http://127.0.0.1:{FreePort()}/").Wait();
@@ -74,7 +74,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void H2_PostSendsTextWithTheContentType()
+        public void PostSendsTextWithTheContentType()
         {
             var http = new rcsHTTP { ContentType = "application/json" };
             http.Post(_url, "{\"sku\":7}").Wait();
@@ -89,7 +89,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void H2_PostAfterAGetSendsFormVariablesFormEncoded()
+        public void PostAfterAGetSendsFormVariablesFormEncoded()
         {
             var http = new rcsHTTP { ContentType = "application/json" };
             http.Get(_url).Wait();

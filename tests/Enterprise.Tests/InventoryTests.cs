@@ -13,8 +13,9 @@ using ZALNOZA.SOLVEREL.Inventory.Web;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// Part 005 through InventorySync, and part 001's HTTPS and certificate jobs, against the portal
-    /// stand-in on 127.0.0.1:443. Needs stubs/run.sh (hosts file, certificates), as the README's test command has.
+    /// ZALNOZA.SOLVEREL.Inventory through InventorySync, and PelveRa.HTTP's HTTPS and certificate
+    /// list, against the portal stand-in on 127.0.0.1:443. Needs stubs/run.sh (hosts file,
+    /// certificates), as the README's test command has.
     /// </summary>
     public class InventoryTests
     {
@@ -44,7 +45,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void I1_InitPicksTheBranchCertificateOrListsThemAll()
+        public void InitPicksTheBranchCertificateOrListsThemAll()
         {
             var sync = Sync();
             Assert.Equal("NoError", sync.InitError);
@@ -63,7 +64,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void I2_InStockItemsWithTheirSerials()
+        public void InStockItemsWithTheirSerials()
         {
             var result = JsonConvert.DeserializeObject<ReturnObject>(Sync().GetInStockItems());
             var skus = result.InStockSkuResults.handsets;
@@ -74,7 +75,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void I3_SerialsOfOneSkuHonourTheLength()
+        public void SerialsOfOneSkuHonourTheLength()
         {
             var sync = Sync();
             sync.SKU = "PHN-A1";
@@ -84,7 +85,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void I4_ReceiveReportsEachSerial()
+        public void ReceiveReportsEachSerial()
         {
             var sync = Sync();
             sync.Serials = "B2-0002,NO-SUCH";
@@ -96,7 +97,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void I5_ShipInStockSerialsToADestination()
+        public void ShipInStockSerialsToADestination()
         {
             var sync = Sync();
             sync.Serials = "A1-0002";
@@ -108,7 +109,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void I5_NumberChecksOfShipAndTheEmptySearchField()
+        public void NumberChecksOfShipAndTheEmptySearchField()
         {
             var sync = Sync();
             sync.Serials = "A1-0003";
@@ -124,7 +125,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void I6_BranchSearchAndTheSearchFilterMapping()
+        public void BranchSearchAndTheSearchFilterMapping()
         {
             var sync = Sync();
             foreach (var (filter, field, found) in new[] { ("BranchID", "43", "Airport Branch"), ("warehouseid", "7", "Central Warehouse"),
@@ -140,7 +141,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void I7_LogoutEndsTheSession()
+        public void LogoutEndsTheSession()
         {
             var sync = Sync();
             Assert.StartsWith("{", sync.GetInStockItems());
@@ -150,7 +151,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void I8_WrongPasswordFailsEverySignIn()
+        public void WrongPasswordFailsEverySignIn()
         {
             var sync = Sync("wrong");
             sync.SKU = "PHN-A1";
@@ -163,7 +164,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void I9_LogWhileIsDebug()
+        public void LogWhileIsDebug()
         {
             File.Delete("rt_sync.log");
             var sync = new InventorySync { IsDebug = true };
@@ -177,7 +178,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void H3_SelfSignedServerAcceptedOnlyWhileIgnoringCertWarnings()
+        public void SelfSignedServerAcceptedOnlyWhileIgnoringCertWarnings()
         {
             _ = StandIn.Value;
             var strict = new rcsHTTP();
@@ -198,7 +199,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void H4_CertificateListNamesTheBranchCertificate()
+        public void CertificateListNamesTheBranchCertificate()
         {
             var certificates = new CertificateHelper();
             certificates.BuildCertListString();

@@ -7,7 +7,7 @@ using ZALNOZA.SOLVEREL;
 
 namespace Enterprise.Tests
 {
-    /// <summary>Part 004 through RestApi against the REST API stand-in, started once in-process.</summary>
+    /// <summary>ZALNOZA.SOLVEREL through RestApi against the REST API stand-in, started once in-process.</summary>
     public class RestApiTests
     {
         private static readonly Lazy<RestApiStandIn> StandIn = new Lazy<RestApiStandIn>(RestApiStandIn.Start);
@@ -20,7 +20,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R1_BrandsWithConstraintsAndByName()
+        public void BrandsWithConstraintsAndByName()
         {
             Assert.Equal(6, _api.GetAllBrands());
             Assert.Equal("Key,Value" + Environment.NewLine + "\"AccountLength\",\"10\"" + Environment.NewLine, _api.GetBrand(0).ConstraintsAsCSV);
@@ -31,7 +31,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R2_BillPayLookupAndPaymentLowersTheBalance()
+        public void BillPayLookupAndPaymentLowersTheBalance()
         {
             var before = _api.GetBillPay("CityPower", "account", "3055550101");
             Assert.Equal("1000000001", before.AccountNumber);
@@ -45,7 +45,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R3_ILDProductsPhoneNumbersCustomerAndPayment()
+        public void ILDProductsPhoneNumbersCustomerAndPayment()
         {
             var lookup = _api.GetListOfProducts("TalkHome", "TH100");
             Assert.Equal(1, lookup.Count);
@@ -64,7 +64,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R4_InsuranceClaimPaidOnceForItsPremium()
+        public void InsuranceClaimPaidOnceForItsPremium()
         {
             var claim = _api.GetInsurance("SafeCover", "CL-77", "3055550102");
             Assert.Equal("Luis", claim.Customer.CustomerFirstName);
@@ -78,7 +78,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R5_PinsListAndPayment()
+        public void PinsListAndPayment()
         {
             var lines = _api.GetPins("PlayCard").Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal(3, lines.Length);
@@ -90,7 +90,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R6_ReportsListTheKeptTransactions()
+        public void ReportsListTheKeptTransactions()
         {
             var paid = _api.UtilityPayment("CW-BILL", "3055550103", "W-500", 12m);
             var confirmation = paid.PaymentResults[0].ConfirmationID;
@@ -103,7 +103,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R7_ProductFeesUpdateChangesTheFeeCharged()
+        public void ProductFeesUpdateChangesTheFeeCharged()
         {
             Assert.Contains("\"CP-BILL\"", _api.GetProductFees().CustomFeeCollectionAsCsv);
             Assert.True(_api.UpdateProductFees("CP-BILL", 1, 3m, 1m, 5m, "CityPower Bill"));
@@ -114,7 +114,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R8_TopupProductsDynamicFeeAndPayment()
+        public void TopupProductsDynamicFeeAndPayment()
         {
             var customer = _api.GetTopupProducts("Telcel", "MX", "5215550100");
             Assert.Equal("Mexico", customer.Products[0].Country.Name);
@@ -128,7 +128,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R9_CancelsByRequestAndConfirmationIdOnce()
+        public void CancelsByRequestAndConfirmationIdOnce()
         {
             var topup = _api.TopupPayment("TC-MX", "5215550100", 10m);
             var requestId = (string)((Dictionary<string, object>)topup.Metadata)["RequestId"];
@@ -143,7 +143,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R10_UtilityLookupPaymentAndCustomers()
+        public void UtilityLookupPaymentAndCustomers()
         {
             Assert.Equal("Maria Diaz", _api.GetUtility("CityWater", "W-500").CustomerName);
             Assert.Contains("\"CW-BILL\",\"C-CNF", _api.UtilityPayment("CW-BILL", "3055550103", "W-500", 5m).PaymentResultsAsCSV);
@@ -157,7 +157,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void R11_StatusFrom400And422BodiesAndTheResponseLog()
+        public void StatusFrom400And422BodiesAndTheResponseLog()
         {
             var log = Path.GetTempFileName();
             _api.LogFile = log;
