@@ -63,7 +63,7 @@ namespace StandIns
         private readonly Dictionary<string, string> _skus = new Dictionary<string, string> { ["PHN-A1"] = "Acme A1 Phone", ["PHN-B2"] = "Bolt B2 Phone", ["SIM-3"] = "SIM Starter Kit" };
         private readonly List<Location> _locations = new List<Location>
         {
-            new Location { Id = 42, TypeId = Branch, Name = "Downtown Branch", Address = "100 Main St", Zip = "33101" },
+            new Location { Id = UserBranch, TypeId = Branch, Name = "Downtown Branch", Address = "100 Main St", Zip = "33101" },
             new Location { Id = 43, TypeId = Branch, Name = "Airport Branch", Address = "200 Airport Rd", Zip = "33142" },
             new Location { Id = 7, TypeId = Warehouse, Name = "Central Warehouse", Address = "1 Depot Way", Zip = "33166" },
         };
@@ -93,11 +93,11 @@ namespace StandIns
                         LocationId = location, LocationTypeId = Branch, LastScan = DateTime.Today.AddDays(-i) });
                 }
             }
-            Add("PHN-A1", 3, "InStock", 42);
-            Add("PHN-B2", 1, "InStock", 42);
+            Add("PHN-A1", 3, "InStock", UserBranch);
+            Add("PHN-B2", 1, "InStock", UserBranch);
             Add("SIM-3", 2, "InStock", 43);
-            Add("PHN-A1", 1, "InTransit", 42);
-            Add("PHN-B2", 1, "InTransit", 42);
+            Add("PHN-A1", 1, "InTransit", UserBranch);
+            Add("PHN-B2", 1, "InTransit", UserBranch);
             _listener.Start();
             new Thread(Accept) { IsBackground = true }.Start();
         }

@@ -96,7 +96,7 @@ namespace Enterprise.Tests
             var confirmation = paid.PaymentResults[0].ConfirmationID;
 
             Assert.True(_api.GetReports("CityWater", "W-500") >= 1);
-            Assert.Equal("branch-clerk", _api.GetReport(0).Username);
+            Assert.Equal(RestApiStandIn.Username, _api.GetReport(0).Username);
             Assert.Contains(confirmation, _api.GetBranchTransactionReport("", ""));
             Assert.Contains("\"W-500\",\"CW-BILL\",\"CityWater Bill\",12,0.99,12.99", _api.GetBranchTransactionReport("", ""));
             Assert.DoesNotContain(confirmation, _api.GetBranchTransactionReport("2020-01-01", "2020-01-02"));
