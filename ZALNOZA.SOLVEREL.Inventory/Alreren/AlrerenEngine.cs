@@ -355,12 +355,12 @@ namespace ZALNOZA.SOLVEREL.Inventory.Alreren
             // Login returns either the HTML of the final page or an "Cannot Capture…" message.
             // Either way it is parsed here, and only a page titled exactly "Inventory Management"
             // counts as signed in.
-            string loginUrl = await Login(url, username, password);
-            Logger.Log("Login Result: {0}", loginUrl);
+            string loginPage = await Login(url, username, password);
+            Logger.Log("Login Result: {0}", loginPage);
             try
             {
 				// A missing title tag is reported as an exception and treated as a failed login.
-				htmlBrowser = new HtmlBrowser(loginUrl);
+				htmlBrowser = new HtmlBrowser(loginPage);
                 string pageTitle = htmlBrowser.GetSingleTagInnerText("title");
                 Logger.Log("Inventory Page Title: {0}", pageTitle);
                 if (pageTitle.Equals("Inventory Management"))
